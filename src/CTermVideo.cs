@@ -18,6 +18,7 @@ namespace SYRAVIO.Comm
         private SuperCom.TTERMTYPE m_TermType = SuperCom.TTERMTYPE.TT_VT52;
 
         private bool bScroll;                    // scroll at the bottom, else stop writing
+        private bool bNewLinePending;            // a new line at the bottom waits for the next write
 
         private char[,] m_scr;
 
@@ -153,6 +154,7 @@ namespace SYRAVIO.Comm
                 {
                     m_Line = y;
                 }
+                bNewLinePending = false;
                 RefresCursor();
             }
         }
@@ -235,6 +237,11 @@ namespace SYRAVIO.Comm
             char cch;
             int ipos = 0;
             int len = sText.Length;
+            if (bNewLinePending)
+            {
+                bNewLinePending = false;
+                DoScroll();
+            }
             int line = chgLineFrom = m_Line;
             int col = m_Col;
             lock (m_Lock)
@@ -269,7 +276,9 @@ namespace SYRAVIO.Comm
         public int WriteLnStr(string sText)
         {
             int ret = DoWriteStr(sText);
+            bool bBottom = m_Line == m_ScreenBottom;
             GotoXY(ScreenLeft, m_Line + 1);
+            bNewLinePending = bScroll && bBottom;   // the next write scrolls to a new line
             RefresScreen();
             return ret;
         }
@@ -468,6 +477,10 @@ namespace SYRAVIO.Comm
                     {
                         m_scr[y, x] = m_scr[y + 1, x];
                     }
+                }
+                for (x = m_ScreenLeft; x <= m_ScreenRight; x++)
+                {
+                    m_scr[m_ScreenBottom, x] = m_VideoFillChar;
                 }
 
                 RefresScreen();

@@ -31,6 +31,7 @@ public partial class SuperCom
             public const int ERRNAK = -9010;	    // No ACK received as Master.
             public const int ERRMASTER = -9011;	    // Timeout 24,0 seconds exceeded (TR).
             public const int ERRRETRY = -9012;	    // NAK received too many times
+            public const int ERRBREAK = -9013;	    // Transfer stopped by RS_BreakLSV2
 
             public const byte BCC_SINUMERIC = 0;
             public const Int16 MAXBUFFER_SINUMERIC = 128;
@@ -112,7 +113,7 @@ public partial class SuperCom
                             if (cBuffer[i] != 0) // error present
                             {
                                     m_ErrCode = Convert.ToByte(cBuffer[i++]);
-                                    while (i < count && cBuffer[i] != 0)      // Error codes
+                                    while (i < offset + count && cBuffer[i] != 0)      // Error codes
                                             m_ErrorText = m_ErrorText + Convert.ToChar(cBuffer[i++]);
                             }
                     }
