@@ -405,7 +405,7 @@ namespace SYRAVIO.Comm
             int x;
             lock (m_Lock)
             {
-                for (x = m_Col; x < m_ScreenRight; x++)
+                for (x = m_ScreenRight - 1; x >= m_Col; x--)
                 {
                     m_scr[m_Line, x + 1] = m_scr[m_Line, x];
                 }
