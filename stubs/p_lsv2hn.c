@@ -125,7 +125,7 @@ static int hn_path(SCPORT *p, const char *name, char *rel, char *host)
             strcat(strcat(rel, *rel ? "/" : ""), part);
         }
     }
-    return snprintf(host, SC_MAXPATH, "%s/%s", getenv("SYRAVIO_TNC_ROOT"), rel) < SC_MAXPATH;
+    return snprintf(host, SC_MAXPATH, "%s%s%s", getenv("SYRAVIO_TNC_ROOT"), *rel ? "/" : "", rel) < SC_MAXPATH;
 }
 
 /* the slot of a host path's attribute bits, -1 if it has none; with add, a new slot */
