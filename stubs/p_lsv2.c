@@ -119,8 +119,7 @@ void RS_BreakLSV2(int Com)
 /* sends one telegram */
 static unsigned char lsv2_tx(int Com, const unsigned char *cTx, int wCount, short *ErrorCode)
 {
-    static unsigned char frame[2 * 32768 + 3];
-    static pthread_mutex_t txlock = PTHREAD_MUTEX_INITIALIZER;
+    unsigned char frame[2 * 32768 + 3];
     SCPORT *p = lsv2_port(Com);
     if (!p)
     {
@@ -130,7 +129,6 @@ static unsigned char lsv2_tx(int Com, const unsigned char *cTx, int wCount, shor
     {
         return lsv2_fail(ErrorCode, ERRCOUNT);
     }
-    pthread_mutex_lock(&txlock);
     int n = 0;
     unsigned char bcc = 0;
     for (int i = 0; i < wCount; i++)
@@ -148,9 +146,7 @@ static unsigned char lsv2_tx(int Com, const unsigned char *cTx, int wCount, shor
         bcc ^= frame[i];
     }
     frame[n++] = bcc;
-    int sent = sc_write(Com, frame, n, p->ta);
-    pthread_mutex_unlock(&txlock);
-    return sent == n ? 1 : lsv2_fail(ErrorCode, ERRMASTER);
+    return sc_write(Com, frame, n, p->ta) == n ? 1 : lsv2_fail(ErrorCode, ERRMASTER);
 }
 
 /* receives one telegram: its first byte within Tr, all of it within Tgz, the block check within Tb */
