@@ -18,6 +18,8 @@
 #define ERR_FILE_READ (-13)
 #define ERR_FILE_WRITE (-14)
 
+int ComBufferFlush(int Com, int Buffer);
+
 /* the open port with its LSV2 settings, their defaults set on first use; 0 if not open */
 static SCPORT *lsv2_port(int Com)
 {
@@ -90,18 +92,6 @@ short RS_LSV2GetSetBufferSize(int Com, short wNewMaxBufferSize)
         p->bufsize = wNewMaxBufferSize;
     }
     return old;
-}
-
-void RS_ResetLSV2(int Com)
-{
-    pthread_mutex_lock(&sc_lock);
-    SCPORT *p = sc_port(Com);
-    if (p && p->open)
-    {
-        p->rxhead = p->rxcount = 0;
-        p->lsv2break = 0;
-    }
-    pthread_mutex_unlock(&sc_lock);
 }
 
 void RS_BreakLSV2(int Com)
@@ -211,6 +201,13 @@ static void lsv2_start(int Com)
         p->lsv2break = 0;
     }
     pthread_mutex_unlock(&sc_lock);
+}
+
+/* drops what is half received */
+void RS_ResetLSV2(int Com)
+{
+    ComBufferFlush(Com, 0);
+    lsv2_start(Com);
 }
 
 unsigned char RS_TXLSV2(int Com, const unsigned char *cTx, short wCount, short *ErrorCode, unsigned char Master)
