@@ -494,7 +494,12 @@ namespace SYRAVIO.Comm
                 int x, y;
                 y = WhereY;
                 x = WhereX;
-                ClrScr();
+                ClrEol();
+                for (int i = y + 1; i <= ScreenBottom; i++)
+                {
+                    GotoXY(ScreenLeft, i);
+                    ClrEol();
+                }
                 GotoXY(x, y);
             }
             else
@@ -591,27 +596,27 @@ namespace SYRAVIO.Comm
                     ClrEol();
                     // Erase line 2 to bottom of screen
 
-                    for(y = (short)(ScrPos.Y + 1); y <= 25; y++)
+                    for(y = (short)ScrPos.Y; y <= this.ScreenBottom; y++)
                     {
                         GotoXY(this.ScreenLeft, (short)y);
                         ClrEol();
                     }
-                    GotoXY((short)(ScrPos.X + 1), (short)(ScrPos.Y + 1));
+                    GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
                     break;
                 case 1: // Erase start of screen to cursor
                     // Erase line 1 to top of screen
                     for (y = 1; y < ScrPos.Y; y++)
                     {
-                        GotoXY(this.ScreenLeft, (short)y);
+                        GotoXY(this.ScreenLeft, (short)(y - 1));
                         ClrEol();
                     }
                     // Erase line 2 to cursor
-                    GotoXY(this.ScreenLeft, (short)(ScrPos.Y + 1));
+                    GotoXY(this.ScreenLeft, (short)(ScrPos.Y - 1));
                     for (y = 1; y <= ScrPos.X; y++)
                     {
                         WriteChar(' ');
                     }
-                    GotoXY((short)(ScrPos.X + 1), (short)(ScrPos.Y + 1));
+                    GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
                     break;
                 case 2: // Erase Entire Screen (default)
                     ClrScr();
@@ -637,21 +642,21 @@ namespace SYRAVIO.Comm
                     }
                     else
                     {
-                        x = 80;    // cleared an entire line
+                        x = this.ScreenRight + 1;    // cleared an entire line
                     }
-                    GotoXY(this.ScreenLeft, (short)(ScrPos.Y + 1));
+                    GotoXY(this.ScreenLeft, (short)(ScrPos.Y - 1));
                     for (y = 1; y <= x; y++)
                     {
                         WriteChar(' ');
                     }
-                    GotoXY((short)(ScrPos.X + 1), (short)(ScrPos.Y + 1));
+                    GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
                     break;
             }
         }
 
         private void ANSI_DeleteChar(ref SuperCom.TSCRPOS ScrPos, short nCount)
         {
-            GotoXY((short)(ScrPos.X + 1), (short)(ScrPos.Y + 1));
+            GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
             for (int i = 0; i < nCount; i++)
             {
                 CharDelete();
@@ -660,7 +665,7 @@ namespace SYRAVIO.Comm
 
         private void ANSI_DeleteLine(ref SuperCom.TSCRPOS ScrPos, short nCount)
         {
-            GotoXY((short)(ScrPos.X + 1), (short)(ScrPos.Y + 1));
+            GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
             for (int i = 0; i < nCount; i++)
             {
                 LineDelete();
@@ -668,7 +673,7 @@ namespace SYRAVIO.Comm
         }
         private void ANSI_InsertChar(ref SuperCom.TSCRPOS ScrPos, short nCount)
         {
-            GotoXY((short)(ScrPos.X + 1), (short)(ScrPos.Y + 1));
+            GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
             for (int i = 0; i < nCount; i++)
             {
                 CharInsert();
@@ -677,7 +682,7 @@ namespace SYRAVIO.Comm
 
         private void ANSI_InsertLine(ref SuperCom.TSCRPOS ScrPos, short nCount)
         {
-            GotoXY((short)(ScrPos.X + 1), (short)(ScrPos.Y + 1));
+            GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
             for (int i = 0; i < nCount; i++)
             {
                 LineInsert();

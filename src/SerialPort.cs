@@ -11,6 +11,8 @@ namespace SYRAVIO.Comm
         string m_NewLine = "\r";
         int m_ReadTimeOut = 100;
         int m_WriteTimeOut = 100;
+        int m_ReadBufferSize = 4096;
+        int m_WriteBufferSize = 2048;
 
 
         private TSCom SCom;
@@ -444,11 +446,11 @@ namespace SYRAVIO.Comm
         {
             get
             {
-                return SCom.InBufferCount;
+                return m_ReadBufferSize;
             }
             set
             {
-                SCom.InBufferCount = value;
+                m_ReadBufferSize = value;
             }
         }
 
@@ -456,11 +458,11 @@ namespace SYRAVIO.Comm
         {
             get
             {
-                return SCom.OutBufferCount;
+                return m_WriteBufferSize;
             }
             set
             {
-                SCom.OutBufferCount = value;
+                m_WriteBufferSize = value;
             }
         }
 
@@ -658,7 +660,7 @@ namespace SYRAVIO.Comm
     {
         None = 0,
         RequestToSend = 16,
-        RequestToSendXOnXOff = 128
+        RequestToSendXOnXOff = 144
     }
 #endregion
 

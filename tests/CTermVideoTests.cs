@@ -131,9 +131,11 @@ namespace SYRAVIO.Comm.Tests
             Assert.Equal(25, e.ScrPos.Y);
             m_Screen.Act((int)SuperCom.TVT52ACTION.cfVT52CLEAREOL, 0, 0);
             Assert.Equal("abcdefghij|012       |ABCDEFGHIJ", m_Screen.ScreenString);
+            m_Screen.GotoXY(1, 0);
             m_Screen.Act((int)SuperCom.TVT52ACTION.cfVT52CLEAREOS, 0, 0);
-            Assert.Equal("          |          |          ", m_Screen.ScreenString);
-            Assert.Equal(3, m_Screen.WhereX);
+            Assert.Equal("a         |          |          ", m_Screen.ScreenString);
+            Assert.Equal(1, m_Screen.WhereX);
+            Assert.Equal(0, m_Screen.WhereY);
             m_Screen.TermType = (SuperCom.TTERMTYPE)7;
             Assert.Equal(-1, m_Screen.Act((int)SuperCom.TVT52ACTION.cfVT52GETXY, 0, 0).RetCode);
         }
@@ -171,12 +173,12 @@ namespace SYRAVIO.Comm.Tests
             e = m_Screen.Act((int)SuperCom.TANSIACTION.cfANSICHECKXY, 81, -3);
             Assert.Equal(80, e.ScrPos.X);
             Assert.Equal(1, e.ScrPos.Y);
-            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSIDELCHAR, 0, -1, 2);
-            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSIINSCHAR, 4, 0, 1);
+            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSIDELCHAR, 2, 1, 2);
+            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSIINSCHAR, 6, 2, 1);
             Assert.Equal("adefghij  |01234 5678|ABCDEFGHIJ", m_Screen.ScreenString);
-            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSIDELLINE, 0, -1, 1);
+            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSIDELLINE, 1, 1, 1);
             Assert.Equal("01234 5678|ABCDEFGHIJ|          ", m_Screen.ScreenString);
-            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSIINSLINE, 0, 0, 2);
+            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSIINSLINE, 1, 2, 2);
             Assert.Equal("01234 5678|          |          ", m_Screen.ScreenString);
             m_Screen.Act((int)SuperCom.TANSIACTION.cfSCROLLDOWN, 0, 0, 1);
             Assert.Equal("          |01234 5678|          ", m_Screen.ScreenString);
@@ -188,6 +190,32 @@ namespace SYRAVIO.Comm.Tests
             e = m_Screen.Act((int)SuperCom.TANSIACTION.cfANSICLEARSCR, 5, 5, 2);
             Assert.Equal("          |          |          ", m_Screen.ScreenString);
             Assert.Equal(1, e.ScrPos.X);
+        }
+
+        [Fact]
+        public void AnsiClearActionsClearTheirPartAndPutTheCursorBack()
+        {
+            m_Screen.TermType = SuperCom.TTERMTYPE.TT_ANSI;
+            m_Screen.WriteStr("abcdefghij0123456789ABCDEFGHIJ");
+            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSICLEAREOL, 3, 2, 1);
+            Assert.Equal("abcdefghij|   3456789|ABCDEFGHIJ", m_Screen.ScreenString);
+            Assert.Equal(2, m_Screen.WhereX);
+            Assert.Equal(1, m_Screen.WhereY);
+            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSICLEAREOL, 5, 2, 2);
+            Assert.Equal("abcdefghij|          |ABCDEFGHIJ", m_Screen.ScreenString);
+            Assert.Equal(4, m_Screen.WhereX);
+
+            m_Screen.GotoXY(0, 0);
+            m_Screen.WriteStr("abcdefghij0123456789ABCDEFGHIJ");
+            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSICLEARSCR, 3, 2, 1);
+            Assert.Equal("          |   3456789|ABCDEFGHIJ", m_Screen.ScreenString);
+            Assert.Equal(2, m_Screen.WhereX);
+            Assert.Equal(1, m_Screen.WhereY);
+            m_Screen.GotoXY(4, 1);
+            m_Screen.Act((int)SuperCom.TANSIACTION.cfANSICLEARSCR, 5, 2, 0);
+            Assert.Equal("          |   3      |          ", m_Screen.ScreenString);
+            Assert.Equal(4, m_Screen.WhereX);
+            Assert.Equal(1, m_Screen.WhereY);
         }
     }
 }

@@ -82,6 +82,11 @@ namespace SYRAVIO.Comm.Tests
             m_Port1.Write("12345");
             Assert.Equal(5, m_Port2.BytesToRead);
             Assert.Equal(0, m_Port1.BytesToWrite);
+            m_Port2.ReadBufferSize = 8192;
+            m_Port1.WriteBufferSize = 1024;
+            Assert.Equal(8192, m_Port2.ReadBufferSize);
+            Assert.Equal(1024, m_Port1.WriteBufferSize);
+            Assert.Equal(5, m_Port2.BytesToRead);
             m_Port2.DiscardInBuffer();
             Assert.Equal(0, m_Port2.BytesToRead);
         }
