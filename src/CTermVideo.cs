@@ -409,7 +409,7 @@ namespace SYRAVIO.Comm
                 {
                     m_scr[m_Line, x + 1] = m_scr[m_Line, x];
                 }
-                m_scr[m_Line, m_Col] = (char)m_VideoFillChar;
+                m_scr[m_Line, m_Col] = m_VideoFillChar;
                 RefresScreen();
             }
         }
@@ -423,7 +423,7 @@ namespace SYRAVIO.Comm
                 {
                     m_scr[m_Line, x] = m_scr[m_Line, x + 1];
                 }
-                m_scr[m_Line, m_ScreenRight] = (char)m_VideoFillChar;
+                m_scr[m_Line, m_ScreenRight] = m_VideoFillChar;
                 RefresScreen();
             }
         }
@@ -444,7 +444,7 @@ namespace SYRAVIO.Comm
                 y = m_Line;
                 for (x = m_Col; x <= m_ScreenRight; x++)
                 {
-                    m_scr[y, x] = (char)m_VideoFillChar;
+                    m_scr[y, x] = m_VideoFillChar;
                 }
                 RefresScreen();
             }
@@ -540,20 +540,20 @@ namespace SYRAVIO.Comm
 
             switch (ch)
             {
-                case (char)'Z':    // Identify
+                case 'Z':    // Identify
                     SuperCom.ComWrite(Com, (byte)0x1B);    // VT52 esc
                     SuperCom.ComWrite(Com, (byte)'/');     // VT52
                     SuperCom.ComWrite(Com, (byte)'Z');     // Identify
                     break;
-                case (char)'<': // Enter ANSI
+                case '<': // Enter ANSI
                     break;
-                case (char)'P': // GetXY
+                case 'P': // GetXY
                     break;
-                case (char)'Q': // GetScreen
+                case 'Q': // GetScreen
                     break;
-                case (char)'R': // GetLine
+                case 'R': // GetLine
                     break;
-                case (char)'S': // GetStatusLine
+                case 'S': // GetStatusLine
                     break;
             }
         }
@@ -596,27 +596,27 @@ namespace SYRAVIO.Comm
                     ClrEol();
                     // Erase line 2 to bottom of screen
 
-                    for(y = (short)ScrPos.Y; y <= this.ScreenBottom; y++)
+                    for(y = ScrPos.Y; y <= this.ScreenBottom; y++)
                     {
-                        GotoXY(this.ScreenLeft, (short)y);
+                        GotoXY(this.ScreenLeft, y);
                         ClrEol();
                     }
-                    GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
+                    GotoXY(ScrPos.X - 1, ScrPos.Y - 1);
                     break;
                 case 1: // Erase start of screen to cursor
                     // Erase line 1 to top of screen
                     for (y = 1; y < ScrPos.Y; y++)
                     {
-                        GotoXY(this.ScreenLeft, (short)(y - 1));
+                        GotoXY(this.ScreenLeft, y - 1);
                         ClrEol();
                     }
                     // Erase line 2 to cursor
-                    GotoXY(this.ScreenLeft, (short)(ScrPos.Y - 1));
+                    GotoXY(this.ScreenLeft, ScrPos.Y - 1);
                     for (y = 1; y <= ScrPos.X; y++)
                     {
                         WriteChar(' ');
                     }
-                    GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
+                    GotoXY(ScrPos.X - 1, ScrPos.Y - 1);
                     break;
                 case 2: // Erase Entire Screen (default)
                     ClrScr();
@@ -644,19 +644,19 @@ namespace SYRAVIO.Comm
                     {
                         x = this.ScreenRight + 1;    // cleared an entire line
                     }
-                    GotoXY(this.ScreenLeft, (short)(ScrPos.Y - 1));
+                    GotoXY(this.ScreenLeft, ScrPos.Y - 1);
                     for (y = 1; y <= x; y++)
                     {
                         WriteChar(' ');
                     }
-                    GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
+                    GotoXY(ScrPos.X - 1, ScrPos.Y - 1);
                     break;
             }
         }
 
         private void ANSI_DeleteChar(ref SuperCom.TSCRPOS ScrPos, short nCount)
         {
-            GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
+            GotoXY(ScrPos.X - 1, ScrPos.Y - 1);
             for (int i = 0; i < nCount; i++)
             {
                 CharDelete();
@@ -665,7 +665,7 @@ namespace SYRAVIO.Comm
 
         private void ANSI_DeleteLine(ref SuperCom.TSCRPOS ScrPos, short nCount)
         {
-            GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
+            GotoXY(ScrPos.X - 1, ScrPos.Y - 1);
             for (int i = 0; i < nCount; i++)
             {
                 LineDelete();
@@ -673,7 +673,7 @@ namespace SYRAVIO.Comm
         }
         private void ANSI_InsertChar(ref SuperCom.TSCRPOS ScrPos, short nCount)
         {
-            GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
+            GotoXY(ScrPos.X - 1, ScrPos.Y - 1);
             for (int i = 0; i < nCount; i++)
             {
                 CharInsert();
@@ -682,7 +682,7 @@ namespace SYRAVIO.Comm
 
         private void ANSI_InsertLine(ref SuperCom.TSCRPOS ScrPos, short nCount)
         {
-            GotoXY((short)(ScrPos.X - 1), (short)(ScrPos.Y - 1));
+            GotoXY(ScrPos.X - 1, ScrPos.Y - 1);
             for (int i = 0; i < nCount; i++)
             {
                 LineInsert();

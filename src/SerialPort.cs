@@ -195,7 +195,7 @@ namespace SYRAVIO.Comm
 
             if (1 == SuperCom.RS_RXInTime(SCom.CommId, ref bCh, m_ReadTimeOut))
             {
-                return (int)(bCh);
+                return bCh;
             }
             throw new TimeoutException();
         }

@@ -112,7 +112,7 @@ public partial class SuperCom
 
                             if (cBuffer[i] != 0) // error present
                             {
-                                    m_ErrCode = Convert.ToByte(cBuffer[i++]);
+                                    m_ErrCode = cBuffer[i++];
                                     while (i < offset + count && cBuffer[i] != 0)      // Error codes
                                             m_ErrorText = m_ErrorText + Convert.ToChar(cBuffer[i++]);
                             }
