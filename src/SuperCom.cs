@@ -166,7 +166,7 @@ public partial class SuperCom
             public extern static byte HN_GetSetMasterFlag(int Com, [MarshalAs(UnmanagedType.U1)] byte bIsMaster);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_GetLastError@12"
-            public extern static Int32 HN_GetLastError(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 256), In, Out] byte[] pszErrorText, ref Int16 pwErrorLen);
+            public extern static Int32 HN_GetLastError(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXERROR), In, Out] byte[] pszErrorText, ref Int16 pwErrorLen);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_LogIn@8"
             public extern static Int32 HN_LogIn(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 16), In] byte[] pszArea);
@@ -175,7 +175,7 @@ public partial class SuperCom
             public extern static Int32 HN_LogOut(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 16), In] byte[] pszArea);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_GetTNCVersion@8"
-            public extern static Int32 HN_GetTNCVersion(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 16), In, Out] byte[] pszVersion);
+            public extern static Int32 HN_GetTNCVersion(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXVERSION), In, Out] byte[] pszVersion);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_GetSystemParam@8"
             [CLSCompliant(false)]
@@ -183,39 +183,39 @@ public partial class SuperCom
 			[DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_GetSystemParam@8"
             public extern static Int32 HN_GetSystemParam(int Com, IntPtr pSysPar);	
 			[DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_GetSystemParam@8"
-            public extern static Int32 HN_GetSystemParam(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 256), In, Out] byte[] pSysPar);	
+            public extern static Int32 HN_GetSystemParam(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXTELEGRAM), In, Out] byte[] pSysPar);	
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_GetCurrentDir@12"
-            public extern static Int32 HN_GetCurrentDir(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszCurrentDir, ref Int32 pdwFreeSpace);
+            public extern static Int32 HN_GetCurrentDir(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszCurrentDir, ref Int32 pdwFreeSpace);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_ChangeDir@8"
-            public extern static Int32 HN_ChangeDir(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszTNCPath);
+            public extern static Int32 HN_ChangeDir(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszTNCPath);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_MakeDir@8"
-            public extern static Int32 HN_MakeDir(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszTNCPath);
+            public extern static Int32 HN_MakeDir(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszTNCPath);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_RemoveDir@8"
-            public extern static Int32 HN_RemoveDir(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszTNCPath);
+            public extern static Int32 HN_RemoveDir(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszTNCPath);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_FileExists@20"
-            public extern static Int32 HN_FileExists(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszFileName, ref Int32 pdwFileSize, ref Int32 pdwAttr, ref SuperCom.TFDATE pDate);
+            public extern static Int32 HN_FileExists(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszFileName, ref Int32 pdwFileSize, ref Int32 pdwAttr, ref SuperCom.TFDATE pDate);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_DeleteFile@8"
-            public extern static Int32 HN_DeleteFile(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszFileName);
+            public extern static Int32 HN_DeleteFile(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszFileName);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_RenameFile@12"
-            public extern static Int32 HN_RenameFile(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszFromFileName,
-                                    [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszToFileName);
+            public extern static Int32 HN_RenameFile(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszFromFileName,
+                                    [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszToFileName);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_CopyFile@12"
-            public extern static Int32 HN_CopyFile(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszFromFileName,
-                                    [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszToFileName);
+            public extern static Int32 HN_CopyFile(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszFromFileName,
+                                    [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszToFileName);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_SetFileTime@12"
-            public extern static Int32 HN_SetFileTime(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszFileName, ref SuperCom.TFDATE pDate);
+            public extern static Int32 HN_SetFileTime(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszFileName, ref SuperCom.TFDATE pDate);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_ChangeFileAttr@12"
-            public extern static Int32 HN_ChangeFileAttr(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszFileName,
+            public extern static Int32 HN_ChangeFileAttr(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszFileName,
                                         [MarshalAs(UnmanagedType.U1)] byte AttrBitIndex, [MarshalAs(UnmanagedType.U1)] byte bSetOrClear);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_FileFirst@8"
@@ -228,7 +228,7 @@ public partial class SuperCom
             public extern static Int32 HN_FileCount(int Com, ref IntPtr pDir);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_FileName@16"
-            public extern static Int32 HN_FileName(int Com, ref IntPtr pDir, Int32 dwIndex, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszFileName, Int32 dwBufferLen);
+            public extern static Int32 HN_FileName(int Com, ref IntPtr pDir, Int32 dwIndex, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszFileName, Int32 dwBufferLen);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_FileAttr@12"
             public extern static Int32 HN_FileAttr(int Com, ref IntPtr pDir, Int32 dwIndex, ref Int32 pdwAttr);
@@ -243,13 +243,13 @@ public partial class SuperCom
             public extern static Int32 HN_FileClose(int Com, ref IntPtr pDir);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_SendFile@16"
-            public extern static Int32 HN_SendFile(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszSourceFileName,
-                                    [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszDestFileName,
+            public extern static Int32 HN_SendFile(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszSourceFileName,
+                                    [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszDestFileName,
                                     IntPtr InfoProc);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_ReceiveFile@16"
-            public extern static Int32 HN_ReceiveFile(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszSourceFileName,
-                                     [MarshalAs(UnmanagedType.LPArray, SizeConst = 80), In, Out] byte[] pszDestFileName,
+            public extern static Int32 HN_ReceiveFile(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszSourceFileName,
+                                     [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXPATH), In, Out] byte[] pszDestFileName,
                                      IntPtr InfoProc);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "HN_ErrorFromResponse@16"
@@ -258,24 +258,24 @@ public partial class SuperCom
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "LSV2_Exchange_Request@16"
             public extern static Int32 LSV2_Exchange_Request(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 16), In] byte[] pszRequest,
-                                            Int32 wRequestCount, [MarshalAs(UnmanagedType.LPArray, SizeConst = 256), In, Out] byte[] pszResponse, ref Int32 pwResponseCount);
+                                            Int32 wRequestCount, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXTELEGRAM), In, Out] byte[] pszResponse, ref Int32 pwResponseCount);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "LSV2_RxMessage@12"
-            public extern static Int32 LSV2_RxMessage(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 256), In, Out] byte[] pszRxBuffer,
+            public extern static Int32 LSV2_RxMessage(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXTELEGRAM), In, Out] byte[] pszRxBuffer,
                                             ref Int32 pwRxBufferCount);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "LSV2_TxMessage@12"
-            public extern static Int32 LSV2_TxMessage(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 256), In, Out] byte[] pszRequest,
+            public extern static Int32 LSV2_TxMessage(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXTELEGRAM), In, Out] byte[] pszRequest,
                                             Int32 dwRequestCount);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "LSV2_TxRxMessage@16"
-            public extern static Int32 LSV2_TxRxMessage(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 256), In, Out] byte[] pszRequest,
-                                            Int32 wRequestCount, [MarshalAs(UnmanagedType.LPArray, SizeConst = 256), In, Out] byte[] pszRxBuffer,
+            public extern static Int32 LSV2_TxRxMessage(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXTELEGRAM), In, Out] byte[] pszRequest,
+                                            Int32 wRequestCount, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXTELEGRAM), In, Out] byte[] pszRxBuffer,
                                             ref Int32 pwRxBufferCount);
 
             [DllImport("P_LSV2HN.DLL", ExactSpelling = true)]	// "LSV2_RxTxMessage@16"
-            public extern static Int32 LSV2_RxTxMessage(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = 256), In, Out] byte[] pszRequest,
-                                            ref Int32 pwRequestCount, [MarshalAs(UnmanagedType.LPArray, SizeConst = 256), In, Out] byte[] pszResponse,
+            public extern static Int32 LSV2_RxTxMessage(int Com, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXTELEGRAM), In, Out] byte[] pszRequest,
+                                            ref Int32 pwRequestCount, [MarshalAs(UnmanagedType.LPArray, SizeConst = HN_MAXTELEGRAM), In, Out] byte[] pszResponse,
                                             Int32 wResponseCount);
 
         //==========================================================================================
@@ -293,7 +293,7 @@ public partial class SuperCom
             public _THNSYSPARS Values { get { return m_SysPars; } }
             public Int32 RetCode { get { return m_RetCode; } }
 
-                    byte[] szBuffer = new byte[256];
+                    byte[] szBuffer = new byte[HN_MAXTELEGRAM];
             //**************************************************
             // Constructor
             //**************************************************
@@ -312,7 +312,7 @@ public partial class SuperCom
 		    [StructLayout(LayoutKind.Sequential, Pack = 1)]
 		    public struct _THNSYSPARS
 		    {
-			    [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
+			    [MarshalAs(UnmanagedType.ByValArray, SizeConst = HN_CMD_LENGTH)]
 			    public byte[] cmd;
 
 			    //****************
