@@ -58,10 +58,10 @@ namespace SYRAVIO.Comm.Tests
             pars.ScreenMaxY = 768;
             pars.LSV2Version = 2;
             pars.LSV2VersionIndex = 9;
-            byte[] block = new byte[256];
-            IntPtr pointer = Marshal.AllocHGlobal(256);
+            byte[] block = new byte[HN.HN_MAXTELEGRAM];
+            IntPtr pointer = Marshal.AllocHGlobal(HN.HN_MAXTELEGRAM);
             Marshal.StructureToPtr(pars, pointer, false);
-            Marshal.Copy(pointer, block, 0, 256);
+            Marshal.Copy(pointer, block, 0, HN.HN_MAXTELEGRAM);
             Marshal.FreeHGlobal(pointer);
             string file = Path.Combine(m_Root, "syspars.bin");
             File.WriteAllBytes(file, block);
@@ -73,7 +73,7 @@ namespace SYRAVIO.Comm.Tests
             Assert.Equal(HN.ERR_NONE, HN.HN_LogIn(0, Z(HN.AREA_INSPECT)));
             Assert.Equal(HN.ERR_NONE, HN.HN_LogIn(0, Z(HN.AREA_FILE)));
             Assert.Equal(HN.ERR_RESPONSE, HN.HN_LogIn(0, Z("PLCDEBUG")));
-            byte[] version = new byte[16];
+            byte[] version = new byte[HN.HN_MAXVERSION];
             Assert.Equal(HN.ERR_NONE, HN.HN_GetTNCVersion(0, version));
             Assert.Equal("TNC 640 34059", S(version));
 
@@ -95,8 +95,8 @@ namespace SYRAVIO.Comm.Tests
         {
             m_Com1.PortOpen = false;
             Assert.Equal(HN.ERR_NO_RESPONSE, HN.HN_LogIn(0, Z(HN.AREA_FILE)));
-            byte[] text = new byte[256];
-            Int16 length = 256;
+            byte[] text = new byte[HN.HN_MAXERROR];
+            Int16 length = HN.HN_MAXERROR;
             Assert.Equal(HN.ERR_NO_RESPONSE, HN.HN_GetLastError(0, text, ref length));
             Assert.Equal(S(text).Length, length);
             Assert.True(length > 0);
@@ -205,19 +205,19 @@ namespace SYRAVIO.Comm.Tests
                 Int32 answered = 0;
                 Thread peer = new Thread(() =>
                 {
-                    byte[] got = new byte[256];
-                    Int32 count = 256;
+                    byte[] got = new byte[HN.HN_MAXTELEGRAM];
+                    Int32 count = HN.HN_MAXTELEGRAM;
                     answered = HN.LSV2_RxTxMessage(1, got, ref count, Encoding.ASCII.GetBytes("S_VR"), 4);
-                    count = 256;
+                    count = HN.HN_MAXTELEGRAM;
                     HN.LSV2_RxMessage(1, got, ref count);
                     HN.LSV2_TxMessage(1, error, error.Length);
                 });
                 peer.Start();
-                byte[] response = new byte[256];
-                Int32 responseCount = 256;
+                byte[] response = new byte[HN.HN_MAXTELEGRAM];
+                Int32 responseCount = HN.HN_MAXTELEGRAM;
                 Assert.Equal(HN.ERR_NONE, HN.LSV2_TxRxMessage(0, request, 4, response, ref responseCount));
                 Assert.Equal("S_VR", Encoding.ASCII.GetString(response, 0, responseCount));
-                responseCount = 256;
+                responseCount = HN.HN_MAXTELEGRAM;
                 Assert.Equal(HN.ERR_RESPONSE, HN.LSV2_Exchange_Request(0, request, 4, response, ref responseCount));
                 peer.Join();
                 Assert.Equal(HN.ERR_NONE, answered);
